@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Mosaic.Processing.Runtime.Abstractions
+{
+    /// <summary>
+    /// Ordered collection of processables that can be built up and later flattened into composites.
+    /// </summary>
+    public interface IProcess
+    {
+        IProcess AddProcessable(IProcessable processable);
+        IReadOnlyList<IProcessable> GetProcessables();
+    }
+}
