@@ -11,7 +11,7 @@ namespace Mosaic.Processing.Runtime
     /// <summary>
     /// Decorator that starts all wrapped processables concurrently.
     /// </summary>
-    public sealed class ParallelProcessable : IProcessable
+    public sealed partial class ParallelProcessable : IProcessable
     {
         private readonly IReadOnlyList<IProcessable> _items;
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using Cysharp.Threading.Tasks;
 using Mosaic.Processing.Runtime.Abstractions;
+using Mosaic.Processing.Runtime.Progress;
 
 namespace Mosaic.Processing.Runtime
 {
@@ -12,6 +15,11 @@ namespace Mosaic.Processing.Runtime
     {
         private readonly List<IProcessable> _processables = new List<IProcessable>();
 
+        /// <summary>
+        /// Gets process progress.
+        /// </summary>
+        public IProgress Progress { get; } = new Mosaic.Processing.Runtime.Progress.Progress();
+
         public IProcess AddProcessable(IProcessable processable)
         {
             _processables.Add(processable ?? throw new ArgumentNullException(nameof(processable)));
@@ -22,6 +30,19 @@ namespace Mosaic.Processing.Runtime
         {
             // Returns the live list, so later additions are visible to anyone holding it.
             return _processables;
+        }
+
+        /// <summary>
+        /// Runs the processables in insertion order, mirroring the sequence's progress.
+        /// </summary>
+        /// <param name="cancellationToken">Cancellation token.</param>
+        /// <returns>UniTask for completion.</returns>
+        public UniTask ProcessAsync(CancellationToken cancellationToken = default)
+        {
+            Progress.Value = 0f;
+            var sequence = new SequentialProcessable(_processables);
+            sequence.Progress.OnValueChanged += value => Progress.Value = value;
+            return sequence.ProcessAsync(cancellationToken);
         }
     }
 }

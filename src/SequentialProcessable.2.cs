@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using Cysharp.Threading.Tasks;
 using Mosaic.Processing.Runtime.Abstractions;
-using Mosaic.Processing.Runtime.Progress;
 
 namespace Mosaic.Processing.Runtime
 {
@@ -12,17 +9,8 @@ namespace Mosaic.Processing.Runtime
     /// Runs children one after another; each child covers an equal share of the overall 0–1
     /// progress.
     /// </summary>
-    public sealed class SequentialProcessable : IProcessable
+    public sealed partial class SequentialProcessable : IProcessable
     {
-        private readonly IReadOnlyList<IProcessable> _processables;
-
-        public IProgress Progress { get; } = new Progress.Progress();
-
-        public SequentialProcessable(IEnumerable<IProcessable> processables)
-        {
-            _processables = Materialize(processables, nameof(processables));
-        }
-
         /// <summary>
         /// Flattens each process's processables in order; a null process is rejected before
         /// flattening.
@@ -42,52 +30,9 @@ namespace Mosaic.Processing.Runtime
                     nameof(processes));
             }
 
-            _processables = Materialize(
+            _items = Materialize(
                 materialized.SelectMany(item => item.GetProcessables()),
                 nameof(processes));
-        }
-
-        public async UniTask ProcessAsync(CancellationToken cancellationToken = default)
-        {
-            Progress.Value = 0f;
-
-            if (_processables.Count == 0)
-            {
-                // An empty list still honours cancellation and then reports completion.
-                cancellationToken.ThrowIfCancellationRequested();
-                Progress.Value = 1f;
-                return;
-            }
-
-            for (int currentIndex = 0; currentIndex < _processables.Count; currentIndex++)
-            {
-                int capturedIndex = currentIndex;
-                void Handler(float value)
-                {
-                    // Example with four children: the third child (index 2) at 0.5 gives (2 + 0.5)
-                    // / 4 = 0.625.
-                    Progress.Value = (capturedIndex + value) / _processables.Count;
-                }
-
-                IProcessable processable = _processables[currentIndex];
-                processable.Progress.OnValueChanged += Handler;
-                try
-                {
-                    await processable.ProcessAsync(cancellationToken);
-                }
-                finally
-                {
-                    // Unsubscribes before moving on, so a finished or failed child can no longer
-                    // change this progress.
-                    processable.Progress.OnValueChanged -= Handler;
-                }
-
-                // Stops between children once cancellation is requested, even if the child ignored
-                // the token.
-                cancellationToken.ThrowIfCancellationRequested();
-                // Sets the exact step boundary in case the child never reported 1.
-                Progress.Value = (currentIndex + 1f) / _processables.Count;
-            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Mosaic.Processing.Runtime
     /// <summary>
     /// Decorator that runs wrapped processables one at a time.
     /// </summary>
-    public sealed class SequentialProcessable : IProcessable
+    public sealed partial class SequentialProcessable : IProcessable
     {
         private readonly IReadOnlyList<IProcessable> _items;
 

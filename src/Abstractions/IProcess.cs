@@ -7,7 +7,7 @@ namespace Mosaic.Processing.Runtime.Abstractions
     /// <summary>
     /// Working unit responsible for a specific startup concern.
     /// </summary>
-    public interface IProcess
+    public partial interface IProcess
     {
         /// <summary>
         /// Gets progress reported by the unit.
