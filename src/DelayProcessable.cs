@@ -67,7 +67,7 @@ namespace Mosaic.Processing.Runtime
                     // Yielding with the token lets cancellation end a wait that falls between
                     // frames.
                     await UniTask.Yield(
-                        Cysharp.Threading.Tasks.PlayerLoopTiming.Update,
+                        PlayerLoopTiming.Update,
                         cancellationToken
                     );
                 }
