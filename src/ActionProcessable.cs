@@ -33,7 +33,7 @@ namespace Mosaic.Processing.Runtime
         /// <param name="action">Synchronous work to execute.</param>
         public ActionProcessable(Action<CancellationToken> action)
         {
-            // The parameterless constructor passes null through so that both overloads share this
+            // The Action overload passes null through so that both overloads share this
             // single null check.
             _action = action ?? throw new ArgumentNullException(nameof(action));
         }
